@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.EntityFrameworkCore;
+using SchoolBoardApp.Helpers;
+using DataAccess;
+using DataAccess.Models;
+
+namespace SchoolBoardApp.Controllers
+{
+    public class PostController : Controller
+    {
+        private readonly AppDbContext context;
+        private readonly UserManager<AppUser> userManager;
+
+        public PostController(AppDbContext context, UserManager<AppUser> userManager)
+        {
+            this.context = context;
+            this.userManager = userManager;
+        }
+
+        [HttpGet]
+        public async Task<IActionResult> GetPosts(string search, int? category, string order, int? page)
+        {
+            ViewData["searchTerm"] = search;
+            ViewData["category"] = category;
+            ViewData["order"] = string.IsNullOrEmpty(order) ? "date_desc" : order;
+            ViewData["page"] = page;
+
+            var posts = context.Posts.Where(it => it.Category.Parent == null || it.Category.Parent.Title != "Oznámení")
+                .AsQueryable();
+
+            if (!string.IsNullOrEmpty(search))
+                posts = posts.Where(it => it.Title.Contains(search));
+
+            if (category.HasValue)
+                posts = posts.Where(it => it.Category.Id == category);
+
+            switch (order)
+            {
+                case "name_desc":
+                    posts = posts.OrderByDescending(it => it.Title);
+                    break;
+                case "date":
+                    posts = posts.OrderBy(it => it.CreationDate);
+                    break;
+
+                case "name":
+                    posts = posts.OrderBy(it => it.Title);
+                    break;
+
+                default:
+                    posts = posts.OrderByDescending(it => it.CreationDate);
+                    break;
+            }
+
+            ViewBag.StandardCategories = GetStandardCategories();
+            ViewBag.OrderOps = GetOrderOptions();
+            return View(PagedList<Post>.Create(posts, page ?? 1, 5));
+        }
+
+        [HttpGet]
+        public IActionResult GetNotifications(int? subcategory, string order, int? page)
+        {
+            ViewData["category"] = subcategory;
+            ViewData["order"] = string.IsNullOrEmpty(order) ? "date_desc" : order;
+            ViewData["page"] = page;
+
+            var announcments = context.Posts.Where(it => it.Category.Parent != null && it.Category.Parent.Title == "Oznámení")
+                .AsQueryable();
+
+            if (subcategory.HasValue)
+            {
+                announcments = announcments.Where(it => it.Category.Id == subcategory);
+            }
+
+            switch (order)
+            {
+                case "name_desc":
+                    announcments = announcments.OrderByDescending(it => it.Title);
+                    break;
+                case "date":
+                    announcments = announcments.OrderBy(it => it.CreationDate);
+                    break;
+
+                case "name":
+                    announcments = announcments.OrderBy(it => it.Title);
+                    break;
+
+                default:
+                    announcments = announcments.OrderByDescending(it => it.CreationDate);
+                    break;
+            }
+
+            ViewBag.AnnouncmentCategories = GetAnnouncmentCategories();
+            ViewBag.OrderOps = GetOrderOptions();
+            return View(PagedList<Post>.Create(announcments, page ?? 1, 5));
+        }
+
+        [HttpGet]
+        public async Task<IActionResult> Detail(int? id)
+        {
+            if (!id.HasValue)
+                return NotFound();
+
+            var post = context.Posts.Find(id);
+
+            if (post == null)
+                return NotFound();
+
+            if (User.Identity.IsAuthenticated)
+            {
+                var currentUser = await userManager.GetUserAsync(User);
+                var isPostInUserFav = currentUser.Favourites.Any(it => it.Post.Id == id);
+
+                ViewBag.IsAlreadyFavourite = isPostInUserFav;
+            }
+
+            bool isAnnouncment = post.Category.Parent != null && post.Category.Parent.Title == "Oznámení";
+            ViewBag.IsAnnouncment = isAnnouncment;
+
+            return View(post);
+        }
+
+        private IDictionary<string, string> GetOrderOptions()
+        {
+            IDictionary<string, string> orderOps = new Dictionary<string, string>();
+
+            orderOps.Add("name", "Názvu (A-Z)");
+            orderOps.Add("name_desc", "Názvu (Z-A)");
+            orderOps.Add("date", "Nejstarší");
+            orderOps.Add("date_desc", "Nejnovější");
+
+            return orderOps;
+        }
+
+        private IDictionary<int, string> GetStandardCategories()
+        {
+            var standardCategories = context.Categories.Where(it => it.Parent == null && it.Title != "Oznámení")
+                .ToDictionary(it => it.Id, it => it.Title);
+            return standardCategories;
+        }
+
+        private IDictionary<int, string> GetAnnouncmentCategories()
+        {
+            var standardCategories = context.Categories.Where(it => it.Parent != null && it.Parent.Title == "Oznámení")
+                .ToDictionary(it => it.Id, it => it.Title);
+            return standardCategories;
+        }
+
+    }
+}
