@@ -121,7 +121,7 @@ namespace SchoolBoardApp.Controllers
                 ViewBag.IsAlreadyFavourite = isPostInUserFav;
             }
 
-            bool isAnnouncment = post.Category.Parent != null && post.Category.Parent.Title == "Oznámení";
+            bool isAnnouncment = post.Category?.Parent != null && post.Category.Parent.Title == "Oznámení";
             ViewBag.IsAnnouncment = isAnnouncment;
 
             return View(post);

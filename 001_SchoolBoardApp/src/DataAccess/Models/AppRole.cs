@@ -1,0 +1,6 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace DataAccess.Models
+{
+    public class AppRole : IdentityRole<int> { }
+}
