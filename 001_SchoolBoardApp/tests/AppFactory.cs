@@ -6,7 +6,9 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using DataAccess;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace SchoolBoardApp.Tests
 {
@@ -15,17 +17,28 @@ namespace SchoolBoardApp.Tests
     {
         public const string AdminEmail = "admin@skola.cz";
         public const string AdminPassword = "Admin123!";
-        private readonly string database = Path.Combine(Path.GetTempPath(), $"schoolboard-test-{Guid.NewGuid()}.db");
+        private readonly string folder = Directory.CreateTempSubdirectory("schoolboard-test").FullName;
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("ConnectionStrings:DefaultConnection", $"Data Source={database}");
+            builder.UseSetting("ConnectionStrings:DefaultConnection", $"Data Source={Path.Combine(folder, "test.db")}");
+            builder.UseWebRoot(folder);
         }
 
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            File.Delete(database);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        public T Db<T>(Func<AppDbContext, T> work)
+        {
+            using var scope = Services.CreateScope();
+            var context = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var result = work(context);
+            context.SaveChanges();
+            return result;
         }
 
         public HttpClient Client(bool followRedirects = false)
@@ -36,6 +49,13 @@ namespace SchoolBoardApp.Tests
         public async Task<HttpResponseMessage> SignIn(HttpClient client, string email = AdminEmail, string password = AdminPassword)
         {
             return await PostForm(client, "/Account/Login", "/Account/Login", new Dictionary<string, string> { ["Email"] = email, ["Password"] = password });
+        }
+
+        public async Task<HttpClient> Admin()
+        {
+            var client = Client();
+            await SignIn(client);
+            return client;
         }
 
         /// <summary>Opens the form page for its antiforgery token, then posts the fields.</summary>
