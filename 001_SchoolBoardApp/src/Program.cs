@@ -15,7 +15,8 @@ using SchoolBoardApp.Services;
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddDbContext<AppDbContext>(options => options.UseLazyLoadingProxies()
     .UseSqlite(builder.Configuration.GetConnectionString("DefaultConnection")));
-builder.Services.AddIdentity<AppUser, AppRole>().AddEntityFrameworkStores<AppDbContext>();
+builder.Services.AddIdentity<AppUser, AppRole>().AddEntityFrameworkStores<AppDbContext>()
+    .AddErrorDescriber<CzechIdentityErrorDescriber>();
 builder.Services.AddControllersWithViews();
 builder.Services.AddScoped<SubscriptionService>();
 builder.Services.AddHttpContextAccessor();

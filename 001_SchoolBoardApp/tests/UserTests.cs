@@ -53,7 +53,7 @@ namespace SchoolBoardApp.Tests
             Assert.Contains("alert-warning", await (await CreateUser(client, AppFactory.AdminEmail, "Admin")).Content.ReadAsStringAsync());
             Assert.Contains("alert-warning", await (await CreateUser(client, "jiny@skola.cz", "Editor", confirmPassword: "Jine123!")).Content.ReadAsStringAsync());
             var weak = await (await CreateUser(client, "slabe@skola.cz", "Editor", "abc", "abc")).Content.ReadAsStringAsync();
-            Assert.Contains("Passwords must be at least 6 characters.", weak);
+            Assert.Contains("Heslo mus&#xED; m&#xED;t alespo&#x148; 6 znak&#x16F;.", weak);
             Assert.Equal(users, factory.Db(context => context.Users.Count()));
         }
 
