@@ -57,6 +57,7 @@ namespace SchoolBoardApp.Tests
                 AppFactory.PostForm(client, "/Admin/Category/Create", action, fields);
 
             var skola = IdFrom(await Send("/Admin/Category/Create", new() { ["Title"] = "Skola" }));
+            Assert.DoesNotContain($"<option value=\"{skola}\"", await client.GetStringAsync($"/Admin/Category/Edit/{skola}"));
             var trida = IdFrom(await Send("/Admin/Category/Create", new() { ["Title"] = "Trida", ["ParentId"] = skola.ToString() }));
             Assert.Equal(HttpStatusCode.OK, (await Send("/Admin/Category/Create", new() { ["Title"] = "" })).StatusCode);
             Assert.Equal(2, factory.Db(context => context.Categories.Count()));
@@ -104,6 +105,7 @@ namespace SchoolBoardApp.Tests
             Assert.False(File.Exists(ImagePath(oldImage)));
             Assert.True(File.Exists(ImagePath(post.Image)));
 
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync($"/Admin/Post/Delete/{id}", null)).StatusCode);
             await AppFactory.PostForm(client, "/Admin/Post/Create", $"/Admin/Post/Delete/{id}", new());
             Assert.Null(factory.Db(context => context.Posts.Find(id)));
             Assert.False(File.Exists(ImagePath(post.Image)));
@@ -122,6 +124,7 @@ namespace SchoolBoardApp.Tests
         public async Task Subscriptions_ListedAndDeleted()
         {
             var sub = factory.Db(context => context.Add(new AppSubscription { PushEndPoint = "http://127.0.0.1:9/odber" }).Entity);
+            Assert.Equal("/Account/Login", (await factory.Client().GetAsync("/Admin/Subscription")).Headers.Location.AbsolutePath);
             var client = await factory.Admin();
             Assert.Contains("http://127.0.0.1:9/odber", await client.GetStringAsync("/Admin/Subscription"));
             await AppFactory.PostForm(client, "/Admin/Subscription", "/Admin/Subscription/Delete", new() { ["subId"] = sub.Id.ToString() });

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace SchoolBoardApp.Tests
@@ -58,20 +59,26 @@ namespace SchoolBoardApp.Tests
         }
 
         [Fact]
-        public async Task Edit_ChangesNamesAndSwitchesRole()
+        public async Task Edit_ChangesNamesAndSwitchesRole_AlsoForUserWithoutRole()
         {
             var client = await factory.Admin();
             await CreateUser(client, "zmena@skola.cz", "Editor");
             var id = factory.Db(context => context.Users.Single(it => it.Email == "zmena@skola.cz").Id);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"/Admin/User/Edit/{id}")).StatusCode);
-
-            await AppFactory.PostForm(client, $"/Admin/User/Edit/{id}", "/Admin/User/UpdateUser", new Dictionary<string, string>
+            Task Update(string role) => AppFactory.PostForm(client, $"/Admin/User/Edit/{id}", "/Admin/User/UpdateUser", new Dictionary<string, string>
             {
-                ["Id"] = id.ToString(), ["FirstName"] = "Petr", ["LastName"] = "Novak", ["RoleId"] = RoleId("Admin").ToString()
+                ["Id"] = id.ToString(), ["FirstName"] = "Petr", ["LastName"] = "Novak", ["RoleId"] = RoleId(role).ToString()
             });
-            var roles = factory.Db(context => context.UserRoles.Where(it => it.UserId == id).Select(it => it.RoleId).ToList());
-            Assert.Equal(new[] { RoleId("Admin") }, roles);
+            List<int> Roles() => factory.Db(context => context.UserRoles.Where(it => it.UserId == id).Select(it => it.RoleId).ToList());
+
+            await Update("Admin");
+            Assert.Equal(new[] { RoleId("Admin") }, Roles());
             Assert.Equal("Petr Novak", factory.Db(context => context.Users.Find(id).FullName));
+
+            factory.Db(context => context.UserRoles.Where(it => it.UserId == id).ExecuteDelete());
+            Assert.Contains($"<option selected=\"selected\" value=\"{RoleId("Editor")}\">", await client.GetStringAsync($"/Admin/User/Edit/{id}"));
+            await Update("Editor");
+            Assert.Equal(new[] { RoleId("Editor") }, Roles());
         }
 
         [Fact]

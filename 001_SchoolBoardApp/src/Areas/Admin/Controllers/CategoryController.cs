@@ -160,7 +160,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             if (category == null)
                 return NotFound();
 
-            ViewBag.ParentCategories = context.Categories.Where(it => it.ParentId == null)
+            ViewBag.ParentCategories = context.Categories.Where(it => it.ParentId == null && it.Id != category.Id)
                 .OrderBy(it => it.Title).ToDictionary(it => it.Id, it => it.Title);
 
             return View(category);
@@ -196,7 +196,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                 }
             }
 
-            ViewBag.ParentCategories = context.Categories.Where(it => it.ParentId == null)
+            ViewBag.ParentCategories = context.Categories.Where(it => it.ParentId == null && it.Id != model.Id)
                 .OrderBy(it => it.Title).ToDictionary(it => it.Id, it => it.Title);
 
             return View("Edit", model);

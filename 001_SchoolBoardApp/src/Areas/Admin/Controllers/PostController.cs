@@ -235,6 +235,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult Delete(int? id)
         {
             if (id == null) return NotFound();

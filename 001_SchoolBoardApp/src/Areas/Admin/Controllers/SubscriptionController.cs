@@ -3,6 +3,7 @@ using DataAccess.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using NToastNotify;
@@ -10,6 +11,7 @@ using NToastNotify;
 namespace SchoolBoardApp.Areas.Admin.Controllers
 {
     [Area("Admin")]
+    [Authorize(Roles = "Admin,Editor")]
     public class SubscriptionController : Controller
     {
         private readonly AppDbContext context;
@@ -31,7 +33,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             return View(subs);
         }
 
-        [HttpPost]
+        [HttpPost, ValidateAntiForgeryToken]
         public IActionResult Delete(int subId)
         {
             try

@@ -166,7 +166,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             AppUser user = context.Users.Find(id);
 
             // Accounts in the Member role are not staff and are reported as not found here. The
-            // role shown comes from the user's first role row only.
+            // role shown comes from the user's first role row only, if there is one.
             if (user == null || await userManager.IsInRoleAsync(user, "Member")) return NotFound();
             EditUserViewModel model = new EditUserViewModel()
             {
@@ -174,13 +174,15 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                 FirstName = user.FirstName,
                 LastName = user.LastName,
                 Email = user.Email,
-                RoleId = context.UserRoles.FirstOrDefault(it=>it.UserId == user.Id).RoleId,
+                RoleId = context.UserRoles.FirstOrDefault(it=>it.UserId == user.Id)?.RoleId ?? 0,
                 PostsCount = context.Posts.Count(it=>it.Author == user),
                 Id = user.Id
             };
             Dictionary<int, string> roles = context.Roles.Where(it => it.Name == "Admin" || it.Name == "Editor").ToDictionary(it => it.Id, it => it.Name);
             ViewBag.CMSRoles = roles;
             ViewBag.EditorRoleId = roles.FirstOrDefault(it => it.Value == "Editor").Key;
+            // A user without a role row is shown with the form's default role, Editor.
+            if (model.RoleId == 0) model.RoleId = ViewBag.EditorRoleId;
             return View(model);
         }
 
@@ -201,19 +203,19 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                     // Only the first role row is compared, so a user with several roles changes
                     // only that one.
                     IdentityUserRole<int> userRole = context.UserRoles.FirstOrDefault(it=>it.UserId == user.Id);
-                    if (model.RoleId != userRole.RoleId)
+                    if (model.RoleId != userRole?.RoleId)
                     {
                         AppRole newRole = context.Roles.Find(model.RoleId);
-                        AppRole oldRole = context.Roles.Find(userRole.RoleId);
+                        AppRole oldRole = userRole == null ? null : context.Roles.Find(userRole.RoleId);
                     
-                        // The old role is removed before the new one is added, so the user ends up
-                        // with a single staff role. The results are checked only after both calls.
-                        IdentityResult removeResult = await userManager.RemoveFromRoleAsync(user, oldRole.Name);
+                        // The old role, if any, is removed before the new one is added, so the user
+                        // ends up with a single staff role. The results are checked only after both calls.
+                        IdentityResult removeResult = oldRole == null ? IdentityResult.Success : await userManager.RemoveFromRoleAsync(user, oldRole.Name);
                         IdentityResult addToRoleResult = await userManager.AddToRoleAsync(user, newRole.Name);
                         if (!removeResult.Succeeded || !addToRoleResult.Succeeded)
                             toastr.AddErrorToastMessage("Při změně uživatelské role došlo k chybě");
-                        
-                        toastr.AddInfoToastMessage("Role uživatele byla změněna");
+                        else
+                            toastr.AddInfoToastMessage("Role uživatele byla změněna");
                     }
 
                     user.FirstName = model.FirstName;
