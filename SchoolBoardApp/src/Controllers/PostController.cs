@@ -71,35 +71,35 @@ namespace SchoolBoardApp.Controllers
             ViewData["order"] = string.IsNullOrEmpty(order) ? "date_desc" : order;
             ViewData["page"] = page;
 
-            var announcments = context.Posts.Where(it => it.Category.Parent != null && it.Category.Parent.Title == "Oznámení")
+            var announcements = context.Posts.Where(it => it.Category.Parent != null && it.Category.Parent.Title == "Oznámení")
                 .AsQueryable();
 
             if (subcategory.HasValue)
             {
-                announcments = announcments.Where(it => it.Category.Id == subcategory);
+                announcements = announcements.Where(it => it.Category.Id == subcategory);
             }
 
             switch (order)
             {
                 case "name_desc":
-                    announcments = announcments.OrderByDescending(it => it.Title);
+                    announcements = announcements.OrderByDescending(it => it.Title);
                     break;
                 case "date":
-                    announcments = announcments.OrderBy(it => it.CreationDate);
+                    announcements = announcements.OrderBy(it => it.CreationDate);
                     break;
 
                 case "name":
-                    announcments = announcments.OrderBy(it => it.Title);
+                    announcements = announcements.OrderBy(it => it.Title);
                     break;
 
                 default:
-                    announcments = announcments.OrderByDescending(it => it.CreationDate);
+                    announcements = announcements.OrderByDescending(it => it.CreationDate);
                     break;
             }
 
-            ViewBag.AnnouncmentCategories = GetAnnouncmentCategories();
+            ViewBag.AnnouncementCategories = GetAnnouncementCategories();
             ViewBag.OrderOps = GetOrderOptions();
-            return View(PagedList<Post>.Create(announcments, page ?? 1, 5));
+            return View(PagedList<Post>.Create(announcements, page ?? 1, 5));
         }
 
         [HttpGet]
@@ -121,8 +121,8 @@ namespace SchoolBoardApp.Controllers
                 ViewBag.IsAlreadyFavourite = isPostInUserFav;
             }
 
-            bool isAnnouncment = post.Category?.Parent != null && post.Category.Parent.Title == "Oznámení";
-            ViewBag.IsAnnouncment = isAnnouncment;
+            bool isAnnouncement = post.Category?.Parent != null && post.Category.Parent.Title == "Oznámení";
+            ViewBag.IsAnnouncement = isAnnouncement;
 
             return View(post);
         }
@@ -146,7 +146,7 @@ namespace SchoolBoardApp.Controllers
             return standardCategories;
         }
 
-        private IDictionary<int, string> GetAnnouncmentCategories()
+        private IDictionary<int, string> GetAnnouncementCategories()
         {
             var standardCategories = context.Categories.Where(it => it.Parent != null && it.Parent.Title == "Oznámení")
                 .ToDictionary(it => it.Id, it => it.Title);

@@ -39,7 +39,7 @@ namespace SchoolBoardApp.Controllers
                         Url = "/"
                     };
 
-                    subscriptionService.SendNewTestNotifiacion(sub.PushEndPoint, data);
+                    subscriptionService.SendNewTestNotification(sub.PushEndPoint, data);
 
                     return Json("Success");
                 }

@@ -37,7 +37,7 @@ namespace SchoolBoardApp.Services
                 await SendAsync(subscription, data);
         }
 
-        public Task SendNewTestNotifiacion(string endpoint, PushNotificationData data)
+        public Task SendNewTestNotification(string endpoint, PushNotificationData data)
         {
             var subscription = context.Subscriptions.First(it => it.PushEndPoint == endpoint);
             return SendAsync(subscription, data);

@@ -104,12 +104,12 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                 {
                     // The email doubles as the user name, so an existing email stops creation
                     // before any account is made.
-                    AppUser foundedUserByMail = await userManager.FindByEmailAsync(model.Email);
-                    if (foundedUserByMail != null)
+                    AppUser foundUserByMail = await userManager.FindByEmailAsync(model.Email);
+                    if (foundUserByMail != null)
                     {
                         toastr.AddWarningToastMessage("Uživatel s touto emailovou adresou již existuje.");
                     }
-                    if (foundedUserByMail == null)
+                    if (foundUserByMail == null)
                     {
                         if (model.Password != model.ConfirmPassword)
                         {
