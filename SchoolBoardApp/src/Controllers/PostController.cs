@@ -61,7 +61,7 @@ namespace SchoolBoardApp.Controllers
 
             ViewBag.StandardCategories = GetStandardCategories();
             ViewBag.OrderOps = GetOrderOptions();
-            return View(PagedList<Post>.Create(posts, page ?? 1, 5));
+            return View(PagedList<Post>.Create(posts, page ?? 1, AppConstants.Results_On_Front_Page));
         }
 
         [HttpGet]
@@ -99,7 +99,7 @@ namespace SchoolBoardApp.Controllers
 
             ViewBag.AnnouncementCategories = GetAnnouncementCategories();
             ViewBag.OrderOps = GetOrderOptions();
-            return View(PagedList<Post>.Create(announcements, page ?? 1, 5));
+            return View(PagedList<Post>.Create(announcements, page ?? 1, AppConstants.Results_On_Front_Page));
         }
 
         [HttpGet]

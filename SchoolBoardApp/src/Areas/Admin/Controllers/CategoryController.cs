@@ -101,7 +101,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             };
 
             // A missing page means the first; ten categories per page.
-            return View(PagedList<Category>.Create(categories, page ?? 1, 10));
+            return View(PagedList<Category>.Create(categories, page ?? 1, AppConstants.Results_On_Admin_Page));
         }
 
         [HttpGet]

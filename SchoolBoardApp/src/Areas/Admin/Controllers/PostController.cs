@@ -83,7 +83,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
 
             var categories = new CategoryList(context);
             ViewBag.Categories = categories.GetSelectList();
-            return View(PagedList<Post>.Create(posts, page ?? 1, 10));
+            return View(PagedList<Post>.Create(posts, page ?? 1, AppConstants.Results_On_Admin_Page));
         }
 
         [HttpGet]
@@ -202,7 +202,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                                 case "SaveSuccess":
                                     if (!String.IsNullOrEmpty(post.Image))
                                     {
-                                        string path = Path.Combine(hostingEnvironment.WebRootPath, "content\\images", post.Image);
+                                        string path = Path.Combine(hostingEnvironment.WebRootPath, AppConstants.Image_Folder, post.Image);
                                         System.IO.File.Delete(path);
                                     }
                                     post.Image = fileName;
@@ -244,7 +244,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             var title = post.Title;
             var image = post.Image;
             string filePath = null;
-            if (!String.IsNullOrEmpty(image)) filePath = Path.Combine(hostingEnvironment.WebRootPath, "content\\images", image);
+            if (!String.IsNullOrEmpty(image)) filePath = Path.Combine(hostingEnvironment.WebRootPath, AppConstants.Image_Folder, image);
             try
             {
                 context.Remove(post);

@@ -82,7 +82,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             List<AppRole> roles = context.Roles.Where(it => it.Name == "Admin" || it.Name == "Editor").ToList();
             ViewBag.Roles = roles;
             // A missing page number means page 1; each page holds 10 users.
-            return View(PagedList<AppUser>.Create(users,page ?? 1,10));
+            return View(PagedList<AppUser>.Create(users,page ?? 1,AppConstants.Results_On_Admin_Page));
         }
         [HttpGet]
         public IActionResult NewUser()
