@@ -32,8 +32,7 @@ namespace SchoolBoardApp.Controllers
             ViewData["order"] = string.IsNullOrEmpty(order) ? "date_desc" : order;
             ViewData["page"] = page;
 
-            var posts = context.Posts.Where(it => it.Category.Parent == null || it.Category.Parent.Title != "Oznámení")
-                .AsQueryable();
+            var posts = context.Posts.Where(it => it.Category.Parent == null || it.Category.Parent.Title != "Oznámení");
 
             if (!string.IsNullOrEmpty(search))
                 posts = posts.Where(it => it.Title.Contains(search));
@@ -71,8 +70,7 @@ namespace SchoolBoardApp.Controllers
             ViewData["order"] = string.IsNullOrEmpty(order) ? "date_desc" : order;
             ViewData["page"] = page;
 
-            var announcements = context.Posts.Where(it => it.Category.Parent != null && it.Category.Parent.Title == "Oznámení")
-                .AsQueryable();
+            var announcements = context.Posts.Where(it => it.Category.Parent != null && it.Category.Parent.Title == "Oznámení");
 
             if (subcategory.HasValue)
             {
@@ -116,13 +114,10 @@ namespace SchoolBoardApp.Controllers
             if (User.Identity.IsAuthenticated)
             {
                 var currentUser = await userManager.GetUserAsync(User);
-                var isPostInUserFav = currentUser.Favourites.Any(it => it.Post.Id == id);
-
-                ViewBag.IsAlreadyFavourite = isPostInUserFav;
+                ViewBag.IsAlreadyFavourite = currentUser.Favourites.Any(it => it.Post.Id == id);
             }
 
-            bool isAnnouncement = post.Category?.Parent != null && post.Category.Parent.Title == "Oznámení";
-            ViewBag.IsAnnouncement = isAnnouncement;
+            ViewBag.IsAnnouncement = post.Category?.Parent != null && post.Category.Parent.Title == "Oznámení";
 
             return View(post);
         }
@@ -141,16 +136,14 @@ namespace SchoolBoardApp.Controllers
 
         private IDictionary<int, string> GetStandardCategories()
         {
-            var standardCategories = context.Categories.Where(it => it.Parent == null && it.Title != "Oznámení")
+            return context.Categories.Where(it => it.Parent == null && it.Title != "Oznámení")
                 .ToDictionary(it => it.Id, it => it.Title);
-            return standardCategories;
         }
 
         private IDictionary<int, string> GetAnnouncementCategories()
         {
-            var standardCategories = context.Categories.Where(it => it.Parent != null && it.Parent.Title == "Oznámení")
+            return context.Categories.Where(it => it.Parent != null && it.Parent.Title == "Oznámení")
                 .ToDictionary(it => it.Id, it => it.Title);
-            return standardCategories;
         }
 
     }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using DataAccess;
 using DataAccess.Models;
 using SchoolBoardApp.Helpers;
@@ -93,7 +95,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                     break;
             }
 
-            ViewBag.LevelSelectList = new System.Collections.Generic.Dictionary<int, string>
+            ViewBag.LevelSelectList = new Dictionary<int, string>
             {
                 { 0, "Všechny kategorie" },
                 { 10, "Pouze podřazené kategorie" },
@@ -116,7 +118,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
         }
 
         [HttpPost, ValidateAntiForgeryToken]
-        public async System.Threading.Tasks.Task<IActionResult> Create(Category model)
+        public async Task<IActionResult> Create(Category model)
         {
             if (ModelState.IsValid)
             {

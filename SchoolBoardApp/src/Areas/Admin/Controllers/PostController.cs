@@ -78,19 +78,16 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
 
             var cmsAdmins = await userManager.GetUsersInRoleAsync("Admin");
             var cmsEditors = await userManager.GetUsersInRoleAsync("Editor");
-            var cmsUsers = cmsAdmins.Concat(cmsEditors);
-            ViewBag.CMSUsers = cmsUsers;
+            ViewBag.CMSUsers = cmsAdmins.Concat(cmsEditors);
 
-            var categories = new CategoryList(context);
-            ViewBag.Categories = categories.GetSelectList();
+            ViewBag.Categories = new CategoryList(context).GetSelectList();
             return View(PagedList<Post>.Create(posts, page ?? 1, AppConstants.Results_On_Admin_Page));
         }
 
         [HttpGet]
         public IActionResult Create()
         {
-            var categorySelectList = new CategoryList(context);
-            ViewBag.Categories = categorySelectList.GetSelectList();
+            ViewBag.Categories = new CategoryList(context).GetSelectList();
             return View();
         }
 
@@ -98,8 +95,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public async Task<IActionResult> Create(Post post)
         {
-            var categorySelectList = new CategoryList(context);
-            ViewBag.Categories = categorySelectList.GetSelectList();
+            ViewBag.Categories = new CategoryList(context).GetSelectList();
             try
             {
                 if (ModelState.IsValid)
@@ -131,8 +127,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                             return View("Create", post);
                         }
                     }
-                    AppUser user = await userManager.GetUserAsync(HttpContext.User);
-                    post.Author = user;
+                    post.Author = await userManager.GetUserAsync(HttpContext.User);
                     post.Category = context.Categories.Find(post.CategoryId);
                     post.CategoryId = post.Category?.Id;
                     context.Posts.Add(post);
@@ -166,8 +161,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             Post post = context.Posts.Find(id);
             if (post == null) return NotFound();
             if (post.Category != null) post.CategoryId = post.Category.Id;
-            var categories = new CategoryList(context);
-            ViewBag.Categories = categories.GetSelectList();
+            ViewBag.Categories = new CategoryList(context).GetSelectList();
             return View(post);
         }
 
@@ -176,8 +170,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
         public IActionResult Update(Post updatedPost)
         {
             if (updatedPost == null) return NotFound();
-            var categories = new CategoryList(context);
-            ViewBag.Categories = categories.GetSelectList();
+            ViewBag.Categories = new CategoryList(context).GetSelectList();
             var post = context.Posts.Find(updatedPost.Id);
             if (post == null) return NotFound();
             updatedPost.Author = post.Author;

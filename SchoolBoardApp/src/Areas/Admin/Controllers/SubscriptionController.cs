@@ -29,8 +29,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
         [HttpGet]
         public IActionResult Index()
         {
-            var subs = context.Subscriptions.ToList();
-            return View(subs);
+            return View(context.Subscriptions.ToList());
         }
 
         [HttpPost, ValidateAntiForgeryToken]

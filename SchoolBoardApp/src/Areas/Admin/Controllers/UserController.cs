@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices.ComTypes;
 using System.Threading.Tasks;
 using DataAccess;
 using DataAccess.Models;
@@ -42,11 +41,11 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
             ViewData["searchTerm"] = search;
             ViewData["order"] = order;
             ViewData["role"] = role;
-            IQueryable<AppUser> users = Enumerable.Empty<AppUser>().AsQueryable();
+            IQueryable<AppUser> users;
             // An empty role or "all" lists every user. A named role loads its members into memory,
             // so the search and sort below run in memory, not in the database.
             if (string.IsNullOrEmpty(role) || role == "all")
-                users = context.Users.AsQueryable();
+                users = context.Users;
             else
                 users = userManager.GetUsersInRoleAsync(role).Result.AsQueryable();
             // The search is case-insensitive and matches either first or last name.
@@ -79,8 +78,7 @@ namespace SchoolBoardApp.Areas.Admin.Controllers
                     break;
             }
 
-            List<AppRole> roles = context.Roles.Where(it => it.Name == "Admin" || it.Name == "Editor").ToList();
-            ViewBag.Roles = roles;
+            ViewBag.Roles = context.Roles.Where(it => it.Name == "Admin" || it.Name == "Editor").ToList();
             // A missing page number means page 1; each page holds 10 users.
             return View(PagedList<AppUser>.Create(users,page ?? 1,AppConstants.Results_On_Admin_Page));
         }
